@@ -2,8 +2,6 @@ using BLEcommerce.Config.Error;
 using Lanlanix.BrivoTia.srv_Purchase;
 using Lanlanix.BLCart.Cart;
 using Lanlanix.BLCart.Cart.Client.ClientAddress;
-using Lanlanix.BLPrilevo.CartProcess;
-using Lanlanix.BLPrilevo.Product;
 using Lanlanix.Shared.Maps;
 using Lanlanix.Shared.Request;
 using System;
@@ -20,7 +18,6 @@ using Lanlanix.BLCart.Promotion.Coupon;
 using Lanlanix.Shared.Utilities.Emails;
 using System.Runtime.Serialization;
 using Lanlanix.BrivoTia.Purchase;
-using Lanlanix.BrivoTia.Operation;
 using Lanlanix.BrivoTia.Inventory;
 using Lanlanix.BrivoTia.CartProcess.BigShot;
 using Newtonsoft.Json.Linq;
@@ -29,7 +26,6 @@ using Lanlanix.BLCart.Setting;
 using Lanlanix.BLPrilevo.Model;
 using Lanlanix.BLCart.Cart.Purchase;
 using System.Data.Entity;
-using Lanlanix.BrivoTia.Promotion.Coupon;
 using Lanlanix.BrivoTia.srv_Discount;
 
 namespace Lanlanix.BrivoTia.CartProcess
@@ -483,7 +479,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                     }
                     // This runs before the SendedToMerchant flag update, inside the try. If it
                     // throws, the flag update is skipped.
-                    Product.SetRecommendedProductAsCompleted(_idPurchase, this.IdCart.ToString(), this.Client.IdClient.ToString());
+                    Product.Product.SetRecommendedProductAsCompleted(_idPurchase, this.IdCart.ToString(), this.Client.IdClient.ToString());
 
                     if (SendedToMerchant)
                     {
@@ -548,7 +544,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                 string Url = ConfigurationManager.AppSettings["PrilevoPurchaseURLService"];
 
                 #region Send data to Service
-                string Json = BLPrilevo.CartProcess.Purchase.GetPurchaseByIDPurchaseJson(_idPurchase);
+                string Json = Purchase.GetPurchaseByIDPurchaseJson(_idPurchase);
                 WebClient web = new WebClient();
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
                 web.Encoding = System.Text.Encoding.UTF8;

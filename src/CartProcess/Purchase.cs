@@ -105,6 +105,14 @@ namespace Lanlanix.BrivoTia.CartProcess
     }
 
     /// <summary>
+    /// The stored purchase as the JSON that the merchant's purchase service takes.
+    /// </summary>
+    public static string GetPurchaseByIDPurchaseJson(long IDPurchase)
+    {
+      return Shared.Request.ResponseObject.Serialize<Purchase>(GetPurchaseByIDPurchase(IDPurchase));
+    }
+
+    /// <summary>
     /// Points the purchase's inventory rows at the given cart. The purchase ID is passed as text
     /// because the update procedure takes it that way.
     /// </summary>

@@ -1,7 +1,4 @@
 using BLEcommerce.Config.Error;
-using BLEcommerce.Config.GeneralSetting;
-using BLEcommerce.Models.Product;
-using BLEcommerce.Models.Utilities;
 using Lanlanix.BrivoTia.Product;
 using Lanlanix.BLPrilevo.Model;
 using Lanlanix.Shared.Utilities;

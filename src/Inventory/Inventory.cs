@@ -1,6 +1,5 @@
 using BLEcommerce.Config.Error;
 using Lanlanix.BLPrilevo.Model;
-using Lanlanix.Shared.Extended;
 using Lanlanix.Shared.Request;
 using Lanlanix.Shared.Utilities;
 using System;

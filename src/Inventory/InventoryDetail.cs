@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Lanlanix.BLPrilevo.Model;
 using BLEcommerce.Config.Error;
 using System.Configuration;
-using Lanlanix.BLCart.Interface.SourceComposer;
 using Lanlanix.BLPrilevo;
 using System.Web;
 

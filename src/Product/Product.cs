@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using Lanlanix.BLCart.Product;
 
 using Lanlanix.Shared.Utilities;
-using BLEcommerce.Model;
 using BLEcommerce.Config.Error;
 
 namespace Lanlanix.BrivoTia.Product
@@ -283,6 +282,17 @@ namespace Lanlanix.BrivoTia.Product
         {
             get { return _appliesToCombo; }
             set { _appliesToCombo = value; }
+        }
+
+        /// <summary>
+        /// Marks the client's recommended products of the cart as completed by the purchase.
+        /// </summary>
+        public static bool SetRecommendedProductAsCompleted(long IDPurchase, string IDCart, string IDClient)
+        {
+            using (BLPrilevo.Model.PELNEVOCartEntities db = new BLPrilevo.Model.PELNEVOCartEntities())
+            {
+                return db.Execute("UPDATE RecommendedProduct SET IsCompleted = 1, IDPurchase = @p0 WHERE IDCart = @p1 AND IDClient = @p2", IDPurchase, IDCart, IDClient) > 0;
+            }
         }
 
         /// <summary>

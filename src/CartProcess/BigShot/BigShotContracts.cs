@@ -1,0 +1,8 @@
+namespace Lanlanix.BrivoTia.CartProcess.BigShot
+{
+  public class user { }
+
+  public class codigoPromocion { }
+
+  public class FormaDePago { }
+}
