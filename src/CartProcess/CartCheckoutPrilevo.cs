@@ -246,8 +246,8 @@ namespace Lanlanix.BrivoTia.CartProcess
                 if (pAddress.ToSave)
                 {
                     // The address is saved with the shop id the caller supplied, not the one
-                    // computed here. Afterwards IdShop becomes searchedShop, which is 0 unless an
-                    // alternative shop was found.
+                    // computed here. Afterwards IdShop is set back to the computed shop.
+                    var computedShop = pAddress.IdShop;
                     pAddress.IdShop = originalShopId;
                     if (pAddress.saveAddress())
                     {
@@ -259,7 +259,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                     {
                         pAddress.ToSave = false;
                     }
-                    pAddress.IdShop = searchedShop;
+                    pAddress.IdShop = computedShop;
                 }
                 else
                 {
