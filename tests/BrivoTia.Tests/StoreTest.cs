@@ -16,6 +16,10 @@ namespace BrivoTia.Tests
     public abstract class StoreTest : IDisposable
     {
         protected static readonly Servers Services = StartServices();
+
+        // An explicit static constructor makes the servers start with the first test, not only when a test reads Services.
+        static StoreTest() { }
+
         protected readonly string DbPath = Path.Combine(Path.GetTempPath(), "brivotia-" + Guid.NewGuid().ToString("N") + ".db");
 
         private static Servers StartServices()
