@@ -180,7 +180,8 @@ namespace Lanlanix.BLPrilevo.Model
 
         /// <summary>
         /// A row per SKU: stock overall and at the shop (the address's shop when IDShop is 0; only that
-        /// shop for pickup, method 1), less what other carts hold, and the allocation, the shop first.
+        /// shop for pickup, method 1), less what other carts hold, and the allocation: from one shop when
+        /// one covers the quantity (the shop first), else from the shop first, then the largest stocks.
         /// </summary>
         private List<T> Allocate<T>(int IDShop, int IDClientAddress, int IDDeliveryMethod, string skus, string quantities, string IDCart,
             List<(string Sku, string ShopCode, int Quantity, bool OneHour)> allocation) where T : GetProductInventory_Result, new()
@@ -197,7 +198,8 @@ namespace Lanlanix.BLPrilevo.Model
                 var stock = Rows("SELECT s.IDShop, i.ShopCode, i.Quantity - IFNULL((SELECT SUM(t.Quantity) FROM TempInventory t WHERE t.ShopCode = i.ShopCode " +
                     "AND t.ProductSKU = i.ProductSKU AND t.IDCart <> @p1), 0) AS Available " + InShop + "@p0 AND (@p2 <> 1 OR @p3 = 0 OR s.IDShop = @p3) " +
                     "ORDER BY s.IDShop = @p3 DESC, Available DESC", sku, IDCart ?? "", IDDeliveryMethod, IDShop)
-                    .Select(r => (Shop: Convert.ToInt32(r["IDShop"]), Code: (string)r["ShopCode"], Available: Convert.ToInt32(r["Available"]))).Where(s => s.Available > 0).ToList();
+                    .Select(r => (Shop: Convert.ToInt32(r["IDShop"]), Code: (string)r["ShopCode"], Available: Convert.ToInt32(r["Available"]))).Where(s => s.Available > 0)
+                    .OrderByDescending(s => s.Available >= quantity).ToList();
                 int total = stock.Sum(s => s.Available), remaining = quantity;
                 var detail = new XElement("ArrayOfInventoryDetail");
                 foreach (var shop in stock.TakeWhile(s => remaining > 0))

@@ -25,17 +25,17 @@ namespace BrivoTia.Tests
         public void GetProductInventoryAllocatesShopFirstAndReplacesTheCartsHolds()
         {
             Seed();
-            var rows = InventoryResponse.GetProductInventory(1, 0, 2, "A,B", "3,1", "c1");
-            // A: 2 at the requested shop first, though S2 has 3 free (5 less the other cart's 2), then 1 at S2.
+            var rows = InventoryResponse.GetProductInventory(1, 0, 2, "A,B", "4,1", "c1");
+            // A, split: no shop covers 4, so 2 at the requested shop first, though S2 has 3 free (5 less the other cart's 2), then 2 at S2.
             var a = rows[0];
-            Assert.Equal(("A", true, true, false, 5, 3), (a.Sku, a.ThereIsInventory, a.AllInSameShop, a.DeliveryInOneHour, a.ProductTotalQuantity, a.InventoryQuantity));
-            Assert.Equal("A:S1:2,A:S2:1", Detail(a));
+            Assert.Equal(("A", true, false, false, 5, 4), (a.Sku, a.ThereIsInventory, a.AllInSameShop, a.DeliveryInOneHour, a.ProductTotalQuantity, a.InventoryQuantity));
+            Assert.Equal("A:S1:2,A:S2:2", Detail(a));
             var b = rows[1];
             Assert.Equal(("B", true, true, true, 4, 1), (b.Sku, b.ThereIsInventory, b.AllInSameShop, b.DeliveryInOneHour, b.ProductTotalQuantity, b.InventoryQuantity));
             Assert.Equal("B:S1:1", Detail(b));
             // Committed: read through another connection.
-            Assert.Equal("A:S1:2,A:S2:1,B:S1:1", Rows("TempInventory", "c1"));
-            Assert.Equal("A:S1:2:1,A:S2:1:0,B:S1:1:1", Rows("InventoryDetail", "c1"));
+            Assert.Equal("A:S1:2,A:S2:2,B:S1:1", Rows("TempInventory", "c1"));
+            Assert.Equal("A:S1:2:1,A:S2:2:0,B:S1:1:1", Rows("InventoryDetail", "c1"));
 
             // More than all stock: everything available is held, no inventory; the first holds are replaced.
             a = Assert.Single(InventoryResponse.GetProductInventory(1, 0, 2, "A", "9", "c1"));
@@ -55,7 +55,8 @@ namespace BrivoTia.Tests
             var rows = InventoryResponse.GetProductInventoryII(1, 0, 2, "A,B", "3,1");
             Assert.Equal(new[] { "A", "B" }, rows.Select(r => r.Sku));
             Assert.Equal((true, true, 5), (rows[0].ThereIsInventory, rows[0].AllInSameShop, rows[0].ProductTotalQuantity));
-            Assert.Equal("A:S1:2,A:S2:1", Detail(rows[0]));
+            // S2 covers the 3 alone, so all of it comes from there.
+            Assert.Equal("A:S2:3", Detail(rows[0]));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM TempInventory"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM InventoryDetail"));
         }
