@@ -82,11 +82,10 @@ namespace Lanlanix.BrivoTia.Product
             get
             {
 
-                // The getter folds the time-window flag into the stored flag, so once it reads
-                // false it stays false even if IsCurrentlyTimeAvailable is later set true.
-                // IsShopAvailable takes no part here.
+                // The getter folds the time-window and shop flags into the stored flag, so once it
+                // reads false it stays false even if either flag is later set true.
                 _isAvailable = _isAvailable && _isCurrentlyTimeAvailable && 
-                                               _isCurrentlyTimeAvailable;
+                                               _isShopAvailable;
 
                 return _isAvailable;
             }
