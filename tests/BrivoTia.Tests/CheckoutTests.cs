@@ -124,10 +124,7 @@ namespace BrivoTia.Tests
             var cart = Seed(83);
             Exec("UPDATE Purchase SET IDClient = 6");
             cart.Checkout(true);
-            Assert.Contains("CARTVAL0043", cart.Messages);
-            Assert.Empty(Mails());
-            Assert.Equal(1L, InventoryRows(cart.IdCart));
-            Assert.Equal(0L, Column("SendedToMerchant", 83));
+            AssertNothingSent(cart, 83, "CARTVAL0043");
         }
 
         [Fact]
