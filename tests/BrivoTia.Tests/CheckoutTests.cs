@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Lanlanix.BLCart.Cart;
 using Lanlanix.BLCart.Cart.Client.ClientAddress;
 using Lanlanix.BrivoTia.CartProcess;
 using Lanlanix.BrivoTia.ProcessingPurchase;
 using StandInServices;
+using Lanlanix.Shared.Utilities;
 using Xunit;
 using BigShot = Lanlanix.BrivoTia.CartProcess.BigShot;
 
@@ -16,13 +15,6 @@ namespace BrivoTia.Tests
 {
     public class CheckoutTests : StoreTest
     {
-        private static string Xml(object o)
-        {
-            var w = new StringWriter();
-            new XmlSerializer(o.GetType()).Serialize(w, o);
-            return w.ToString();
-        }
-
         /// <summary>Purchase row (id, client 5, ORD-id) with or without lines, one inventory row on the cart; clears the sink.</summary>
         private CartCheckoutPrilevo Seed(long id, bool lines = true)
         {
@@ -30,7 +22,7 @@ namespace BrivoTia.Tests
             cart.PurchaseInfo.Address = new CartAddress { IdDeliveryMethod = 2, DeliveryMethodName = "Express" };
             var purchase = new Purchase { UserId = "5", Details = lines ? new List<Detail> { new Detail { Articulo = "A", Cantidad = 2 } } : null };
             var order = new BigShot.Purchase { formaEntrega = "RETIRO", Details = new List<BigShot.Detail> { new BigShot.Detail { SKU = "A", COUNT = 2, PRECIO = 10 } } };
-            Exec("INSERT INTO Purchase (IDPurchase, IDClient, OrderId, PurchaseXML, QualeDexXML) VALUES (@p0, 5, 'ORD-' || @p0, @p1, @p2)", id, Xml(purchase), Xml(order));
+            Exec("INSERT INTO Purchase (IDPurchase, IDClient, OrderId, PurchaseXML, QualeDexXML) VALUES (@p0, 5, 'ORD-' || @p0, @p1, @p2)", id, XMLManager.GetObjectXMl(purchase), XMLManager.GetObjectXMl(order));
             Exec("INSERT INTO InventoryDetail (IDInventoryDetail, ProductSKU, ShopCode, Quantity) VALUES (@p0, 'A', 'S1', 2)", cart.IdCart.ToString());
             lock (Services.Messages) Services.Messages.Clear();
             return cart;

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Serialization;
 using Lanlanix.BrivoTia.CartProcess;
 using Lanlanix.BrivoTia.ProcessingPurchase;
 using Lanlanix.BrivoTia.srv_Discount;
 using Newtonsoft.Json.Linq;
+using Lanlanix.Shared.Utilities;
 using Xunit;
 using BigShotPurchase = Lanlanix.BrivoTia.CartProcess.BigShot.Purchase;
 using CartPurchase = Lanlanix.BrivoTia.CartProcess.Purchase;
@@ -16,13 +16,6 @@ namespace BrivoTia.Tests
     public class PurchaseTests : StoreTest
     {
         private const string AddDiscount = "INSERT INTO TempGiftCertificateProductDiscount (IDCart, Articulo, DescConvenio, DescCorporativo, DescProveedor, CreateDate) VALUES (@p0, @p1, 0, @p2, @p3, '2024-01-01')";
-
-        private static string Xml<T>(T value)
-        {
-            var writer = new StringWriter();
-            new XmlSerializer(typeof(T)).Serialize(writer, value);
-            return writer.ToString();
-        }
 
         /// <summary>Runs the call with stderr captured and answers what it logged.</summary>
         private static string Logged(Action call)
@@ -54,7 +47,7 @@ namespace BrivoTia.Tests
                 Details = new List<Detail> { new Detail { Articulo = "SKU-001", Cantidad = 2, Precio = 10 } },
                 WaysToPay = new List<WayToPay> { new WayToPay { FormaPago = "TC", Monto = 20 } }
             };
-            Exec("INSERT INTO Purchase (IDPurchase, PurchaseXML, QualeDexXML) VALUES (7, @p0, @p1)", Xml(purchase), Xml(new BigShotPurchase { total = 20, nombre = "Ana" }));
+            Exec("INSERT INTO Purchase (IDPurchase, PurchaseXML, QualeDexXML) VALUES (7, @p0, @p1)", XMLManager.GetObjectXMl(purchase), XMLManager.GetObjectXMl(new BigShotPurchase { total = 20, nombre = "Ana" }));
 
             var read = CartPurchase.GetPurchaseByIDPurchase(7);
             Assert.Equal("u1", read.UserId);

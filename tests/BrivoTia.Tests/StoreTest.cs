@@ -55,25 +55,18 @@ namespace BrivoTia.Tests
         }
 
         /// <summary>Runs SQL on the test database; values go in as @p0, @p1, ...</summary>
-        protected void Exec(string sql, params object[] args)
-        {
-            using (var connection = new SQLiteConnection("Data Source=" + DbPath))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                connection.Open();
-                for (int i = 0; i < args.Length; i++) command.Parameters.AddWithValue("@p" + i, args[i]);
-                command.ExecuteNonQuery();
-            }
-        }
+        protected void Exec(string sql, params object[] args) => Run(sql, args, c => c.ExecuteNonQuery());
 
-        protected object Scalar(string sql, params object[] args)
+        protected object Scalar(string sql, params object[] args) => Run(sql, args, c => c.ExecuteScalar());
+
+        private T Run<T>(string sql, object[] args, Func<SQLiteCommand, T> execute)
         {
             using (var connection = new SQLiteConnection("Data Source=" + DbPath))
             using (var command = new SQLiteCommand(sql, connection))
             {
                 connection.Open();
                 for (int i = 0; i < args.Length; i++) command.Parameters.AddWithValue("@p" + i, args[i]);
-                return command.ExecuteScalar();
+                return execute(command);
             }
         }
 
