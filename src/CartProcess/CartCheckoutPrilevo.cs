@@ -626,18 +626,18 @@ namespace Lanlanix.BrivoTia.CartProcess
                 codigoPromocion = Lanlanix.Shared.Request.ResponseObject.Serialize<codigoPromocion>(lPurchase.codigoPromocion);
 
                 string urlCreateOrder = CreateOrderUrl +
-                    "user=" + user +
+                    "user=" + WebUtility.UrlEncode(user) +
                     "&total=" + lPurchase.total.ToString() +
                     "&subtotal=" + lPurchase.subtotal.ToString() +
                     "&descuento=" + lPurchase.descuento.ToString() +
                     "&iva=" + lPurchase.iva.ToString() +
-                     (lPurchase.codigoPromocion != null ? "&codigoPromocion=" + codigoPromocion : "&codigoPromocion=") +
-                    "&formaEntrega=" + lPurchase.formaEntrega +
-                    (lPurchase.formaEntrega == "ENVIO" ? "&direccionEnvio=" + direccionEnvio : "&direccionEnvio=") +
-                    "&horaRecoleccion=" + lPurchase.horaRecoleccion +
-                    "&orden=" + order_ +
-                    "&tienda=" + lPurchase.tienda +
-                    "&comprobantePago=" + lPurchase.comprobantePago;
+                     (lPurchase.codigoPromocion != null ? "&codigoPromocion=" + WebUtility.UrlEncode(codigoPromocion) : "&codigoPromocion=") +
+                    "&formaEntrega=" + WebUtility.UrlEncode(lPurchase.formaEntrega) +
+                    (lPurchase.formaEntrega == "ENVIO" ? "&direccionEnvio=" + WebUtility.UrlEncode(direccionEnvio) : "&direccionEnvio=") +
+                    "&horaRecoleccion=" + WebUtility.UrlEncode(lPurchase.horaRecoleccion) +
+                    "&orden=" + WebUtility.UrlEncode(order_) +
+                    "&tienda=" + WebUtility.UrlEncode(lPurchase.tienda) +
+                    "&comprobantePago=" + WebUtility.UrlEncode(lPurchase.comprobantePago);
 
 
 

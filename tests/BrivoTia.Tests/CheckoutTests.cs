@@ -15,13 +15,13 @@ namespace BrivoTia.Tests
 {
     public class CheckoutTests : StoreTest
     {
-        /// <summary>Purchase row (id, client 5, ORD-id) with or without lines, one inventory row on the cart; clears the sink.</summary>
+        /// <summary>Purchase row (id, client 5, ORD-id, home delivery to an address with '&' and '#') with or without lines, one inventory row on the cart; clears the sink.</summary>
         private CartCheckoutPrilevo Seed(long id, bool lines = true)
         {
             var cart = new CartCheckoutPrilevo(id) { Client = new Lanlanix.BLCart.Client.Client { IdClient = 5, Email = "c@x.com" } };
             cart.PurchaseInfo.Address = new CartAddress { IdDeliveryMethod = 2, DeliveryMethodName = "Express" };
             var purchase = new Purchase { UserId = "5", Details = lines ? new List<Detail> { new Detail { Articulo = "A", Cantidad = 2 } } : null };
-            var order = new BigShot.Purchase { formaEntrega = "RETIRO", Details = new List<BigShot.Detail> { new BigShot.Detail { SKU = "A", COUNT = 2, PRECIO = 10 } } };
+            var order = new BigShot.Purchase { formaEntrega = "ENVIO", direccionEnvio = new BigShot.direccionEnvio { direccion = "Av. 5 & Calle 3, casa #12" }, Details = new List<BigShot.Detail> { new BigShot.Detail { SKU = "A", COUNT = 2, PRECIO = 10 } } };
             Exec("INSERT INTO Purchase (IDPurchase, IDClient, OrderId, PurchaseXML, QualeDexXML) VALUES (@p0, 5, 'ORD-' || @p0, @p1, @p2)", id, XMLManager.GetObjectXMl(purchase), XMLManager.GetObjectXMl(order));
             Exec("INSERT INTO InventoryDetail (IDInventoryDetail, ProductSKU, ShopCode, Quantity) VALUES (@p0, 'A', 'S1', 2)", cart.IdCart.ToString());
             lock (Services.Messages) Services.Messages.Clear();
