@@ -331,7 +331,10 @@ namespace Lanlanix.BrivoTia.CartProcess
                     }
                 }
                 catch (System.Exception ex)
-                { }
+                {
+                    ErrorHandler errorHandler = new ErrorHandler();
+                    errorHandler.ErrorLog(ex, short.Parse(ConfigurationManager.AppSettings["IDSourceApp"]));
+                }
 
                 // If the merchant did not receive the order, a notification is generated from the
                 // email HTML. Its failure is logged but does not stop the customer email.
@@ -410,7 +413,10 @@ namespace Lanlanix.BrivoTia.CartProcess
                     }
                 }
                 catch (System.Exception ex)
-                { }
+                {
+                    ErrorHandler errorHandler = new ErrorHandler();
+                    errorHandler.ErrorLog(ex, short.Parse(ConfigurationManager.AppSettings["IDSourceApp"]));
+                }
 
                 if (!SendedToMerchant)
                 {
@@ -477,9 +483,6 @@ namespace Lanlanix.BrivoTia.CartProcess
                     {
                         SendedToMerchant = false;
                     }
-                    // This runs before the SendedToMerchant flag update, inside the try. If it
-                    // throws, the flag update is skipped.
-                    Product.Product.SetRecommendedProductAsCompleted(_idPurchase, this.IdCart.ToString(), this.Client.IdClient.ToString());
 
                     if (SendedToMerchant)
                     {
@@ -489,9 +492,16 @@ namespace Lanlanix.BrivoTia.CartProcess
                     {
                         PurchaseManager.UpdateFlags(PurchaseManager.PurchaseFlags.SendedToMerchant, _idPurchase, false);
                     }
+
+                    // This runs after the SendedToMerchant flag update, so if it throws the flag is
+                    // already stored.
+                    Product.Product.SetRecommendedProductAsCompleted(_idPurchase, this.IdCart.ToString(), this.Client.IdClient.ToString());
                 }
                 catch (System.Exception ex)
-                { }
+                {
+                    ErrorHandler errorHandler = new ErrorHandler();
+                    errorHandler.ErrorLog(ex, short.Parse(ConfigurationManager.AppSettings["IDSourceApp"]));
+                }
 
                 if (!SendedToMerchant)
                 {
@@ -690,9 +700,9 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 string jsonObjectBS = Lanlanix.Shared.Request.ResponseObject.Serialize<BigShot.Purchase>(lPurchase);
 
-                // The Replace renames the "Details" key to "orden" by plain text substitution. Any
-                // value containing "Details" is also rewritten.
-                jsonObjectBS = jsonObjectBS.Replace("Details", "orden");
+                // The Replace renames the "Details" key to "orden" by plain text substitution. It
+                // matches the quoted key with its colon, so a value containing "Details" stays.
+                jsonObjectBS = jsonObjectBS.Replace("\"Details\":", "\"orden\":");
 
                 if (lPurchase.codigoPromocion == null)
                 {
