@@ -598,11 +598,8 @@ namespace Lanlanix.BrivoTia.CartProcess
                 string CreateOrderUrl = ConfigurationManager.AppSettings["BigShotCreateOrderURLService"];
                 string User = ConfigurationManager.AppSettings["BigShotUser"];
                 string Password = ConfigurationManager.AppSettings["BigShotPassword"];
-                string Url = ConfigurationManager.AppSettings["PrilevoPurchaseURLService"];
 
                 BigShot.Purchase lPurchase = BigShot.Purchase.GetPurchaseByIDPurchase(_idPurchase);
-                List<Detail> order = new List<Detail>();
-                List<FormaDePago> fomaDePagows = new List<FormaDePago>();
 
                 #region Get Token
                 string urlRequest = UrlToken + "user=" + User + "&password=" + Password;
@@ -624,11 +621,6 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 #region Create Order
                 string user, direccionEnvio, order_, codigoPromocion;
-
-                user = "";
-                direccionEnvio = "";
-                order_ = "";
-                codigoPromocion = "";
 
                 user = Lanlanix.Shared.Request.ResponseObject.Serialize<user>(lPurchase.user);
                 direccionEnvio = Lanlanix.Shared.Request.ResponseObject.Serialize<direccionEnvio>(lPurchase.direccionEnvio);
@@ -694,7 +686,6 @@ namespace Lanlanix.BrivoTia.CartProcess
                 string CreateOrderUrl = ConfigurationManager.AppSettings["BigShotCreateOrderURLService"];
                 string User = ConfigurationManager.AppSettings["BigShotUser"];
                 string Password = ConfigurationManager.AppSettings["BigShotPassword"];
-                string Url = ConfigurationManager.AppSettings["PrilevoPurchaseURLService"];
 
                 BigShot.Purchase lPurchase = BigShot.Purchase.GetPurchaseByIDPurchase(_idPurchase);
 
@@ -735,17 +726,13 @@ namespace Lanlanix.BrivoTia.CartProcess
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
 
 
-                var json = jsonObjectBS;
-
-                byte[] bytes = Encoding.UTF8.GetBytes(jsonObjectBS);
-
                 // StreamWriter defaults to UTF-8, which matches the charset declared in
                 // ContentType.
                 using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
-                    streamWriter.Write(json);
+                    streamWriter.Write(jsonObjectBS);
                 }
-                using (WebResponse response = ((HttpWebRequest)httpWebRequest).GetResponse())
+                using (WebResponse response = httpWebRequest.GetResponse())
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {

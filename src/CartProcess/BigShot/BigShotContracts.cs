@@ -3,6 +3,4 @@ namespace Lanlanix.BrivoTia.CartProcess.BigShot
   public class user { }
 
   public class codigoPromocion { }
-
-  public class FormaDePago { }
 }
