@@ -547,7 +547,7 @@ namespace Lanlanix.BrivoTia.CartProcess
         /// </summary>
         public bool SendToPrilevo()
         {
-            bool q = false;
+            bool sent = false;
             try
             {
                 #region CallWsPrilevo
@@ -560,7 +560,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                 web.Encoding = System.Text.Encoding.UTF8;
 
                 srv_Purchase.ResponseObject response = Lanlanix.Shared.Request.ResponseObject.Deserialize<srv_Purchase.ResponseObject>(web.UploadString(Url, "POST", Json));
-                q = response.Ok;
+                sent = response.Ok;
 
                 if (!response.Ok)
                 {
@@ -579,9 +579,9 @@ namespace Lanlanix.BrivoTia.CartProcess
                 errorHandler.ErrorLog(Ex, short.Parse(ConfigurationManager.AppSettings["IDSourceApp"]));
 
                 base.Issues += Ex.Message;
-                q = false;
+                sent = false;
             }
-            return q;
+            return sent;
         }
 
         /// <summary>
@@ -591,7 +591,7 @@ namespace Lanlanix.BrivoTia.CartProcess
         /// </summary>
         public bool SendToBigShot()
         {
-            bool q = false;
+            bool sent = false;
             try
             {
                 string UrlToken = ConfigurationManager.AppSettings["BigShotTokenURLService"];
@@ -603,28 +603,28 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 #region Get Token
                 string urlRequest = UrlToken + "user=" + User + "&password=" + Password;
-                string outdata = "";
+                string token = "";
 
                 // Forces TLS 1.2 process-wide through ServicePointManager, which affects every
                 // later request in the process as well.
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpWebRequest requestts = (HttpWebRequest)WebRequest.Create(urlRequest);
-                using (WebResponse responses = requestts.GetResponse())
+                HttpWebRequest tokenRequest = (HttpWebRequest)WebRequest.Create(urlRequest);
+                using (WebResponse tokenResponse = tokenRequest.GetResponse())
                 {
-                    using (StreamReader sr = new StreamReader(responses.GetResponseStream()))
+                    using (StreamReader sr = new StreamReader(tokenResponse.GetResponseStream()))
                     {
-                        outdata = sr.ReadToEnd();
+                        token = sr.ReadToEnd();
                     }
                 }
                 #endregion
 
                 #region Create Order
-                string user, direccionEnvio, order_, codigoPromocion;
+                string user, direccionEnvio, order, codigoPromocion;
 
                 user = Lanlanix.Shared.Request.ResponseObject.Serialize<user>(lPurchase.user);
                 direccionEnvio = Lanlanix.Shared.Request.ResponseObject.Serialize<direccionEnvio>(lPurchase.direccionEnvio);
-                order_ = Lanlanix.Shared.Request.ResponseObject.Serialize<List<Detail>>(lPurchase.Details);
+                order = Lanlanix.Shared.Request.ResponseObject.Serialize<List<Detail>>(lPurchase.Details);
                 codigoPromocion = Lanlanix.Shared.Request.ResponseObject.Serialize<codigoPromocion>(lPurchase.codigoPromocion);
 
                 string urlCreateOrder = CreateOrderUrl +
@@ -637,7 +637,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                     "&formaEntrega=" + WebUtility.UrlEncode(lPurchase.formaEntrega) +
                     (lPurchase.formaEntrega == "ENVIO" ? "&direccionEnvio=" + WebUtility.UrlEncode(direccionEnvio) : "&direccionEnvio=") +
                     "&horaRecoleccion=" + WebUtility.UrlEncode(lPurchase.horaRecoleccion) +
-                    "&orden=" + WebUtility.UrlEncode(order_) +
+                    "&orden=" + WebUtility.UrlEncode(order) +
                     "&tienda=" + WebUtility.UrlEncode(lPurchase.tienda) +
                     "&comprobantePago=" + WebUtility.UrlEncode(lPurchase.comprobantePago);
 
@@ -645,9 +645,9 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpWebRequest requests = (HttpWebRequest)WebRequest.Create(urlCreateOrder);
-                requests.Headers["Authorization"] = "Bearer " + outdata;
-                using (WebResponse response = requests.GetResponse())
+                HttpWebRequest orderRequest = (HttpWebRequest)WebRequest.Create(urlCreateOrder);
+                orderRequest.Headers["Authorization"] = "Bearer " + token;
+                using (WebResponse response = orderRequest.GetResponse())
                 {
                     using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                     {
@@ -656,13 +656,13 @@ namespace Lanlanix.BrivoTia.CartProcess
                         // then returns false.
                         if (JObject.Parse(strJSON)["RESULT"].ToString() == "OK")
                         {
-                            q = true;
+                            sent = true;
                         }
                     }
                 }
                 #endregion
 
-                return q;
+                return sent;
             }
             catch (System.Exception Ex)
             {
@@ -679,7 +679,7 @@ namespace Lanlanix.BrivoTia.CartProcess
         /// </summary>
         public bool SendToBigShotPOST()
         {
-            bool q = false;
+            bool sent = false;
             try
             {
                 string UrlToken = ConfigurationManager.AppSettings["BigShotTokenURLService"];
@@ -705,16 +705,16 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 #region Get Token
                 string urlRequest = UrlToken + "user=" + User + "&password=" + Password;
-                string outdata = "";
+                string token = "";
 
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpWebRequest requestts = (HttpWebRequest)WebRequest.Create(urlRequest);
-                using (WebResponse responses = requestts.GetResponse())
+                HttpWebRequest tokenRequest = (HttpWebRequest)WebRequest.Create(urlRequest);
+                using (WebResponse tokenResponse = tokenRequest.GetResponse())
                 {
-                    using (StreamReader sr = new StreamReader(responses.GetResponseStream()))
+                    using (StreamReader sr = new StreamReader(tokenResponse.GetResponseStream()))
                     {
-                        outdata = sr.ReadToEnd();
+                        token = sr.ReadToEnd();
                     }
                 }
                 #endregion
@@ -722,7 +722,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                 #region Create Order
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(CreateOrderUrl);
                 httpWebRequest.Method = "POST";
-                httpWebRequest.Headers[HttpRequestHeader.Authorization] = "Bearer " + outdata;
+                httpWebRequest.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
 
 
@@ -739,14 +739,14 @@ namespace Lanlanix.BrivoTia.CartProcess
                         string strJSON = sr.ReadToEnd();
                         if (JObject.Parse(strJSON)["RESULT"].ToString() == "OK")
                         {
-                            q = true;
+                            sent = true;
                         }
                     }
                 }
 
                 #endregion
 
-                return q;
+                return sent;
             }
             catch (System.Exception Ex)
             {
