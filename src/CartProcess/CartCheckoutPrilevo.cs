@@ -995,8 +995,7 @@ namespace Lanlanix.BrivoTia.CartProcess
             {
                 using (PELNEVOCartEntities entities = new PELNEVOCartEntities())
                 {
-                    PurchaseRating purchaseRating = new PurchaseRating();
-                    purchaseRating = new PurchaseRating()
+                    PurchaseRating purchaseRating = new PurchaseRating()
                     {
                         InvoiceNumber = request.InvoiceNumber,
                         PurchaseRating1 = request.PurchaseRating,
@@ -1012,7 +1011,7 @@ namespace Lanlanix.BrivoTia.CartProcess
                     number = entities.SaveChanges();
                 }
 
-                return number > 0 ? true : false;
+                return number > 0;
             }
             catch (Exception)
             {

@@ -163,8 +163,6 @@ namespace Lanlanix.BrivoTia.Exchange
 
         public static List<Exchange> GetAllExchanges()
         {
-            List<Exchange> list = new List<Exchange>();
-            string xml = XMLManager.GetObjectXMl<List<Exchange>>(list);
             try
             {
                 using (PELNEVOCartEntities dbContext = new PELNEVOCartEntities())

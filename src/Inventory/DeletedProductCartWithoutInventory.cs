@@ -83,7 +83,7 @@ namespace Lanlanix.BrivoTia.Inventory {
 
                 }
 
-                return result > 0 ? true : false;
+                return result > 0;
             } catch (Exception ex) {
 
                 // Unlike SaveNPS, database errors reach the caller, and the stack trace restarts

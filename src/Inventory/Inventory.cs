@@ -209,7 +209,7 @@ namespace Lanlanix.BrivoTia.Inventory
                 {
                     // The query is deferred and runs when the loop below enumerates it. The rows
                     // are only marked for removal until SaveChanges is called.
-                    var list = dbContext.TempInventories.Where(a => a.IDCart == IDCart).Select(b => b);
+                    var list = dbContext.TempInventories.Where(a => a.IDCart == IDCart);
                     foreach (var item in list)
                     {
                         dbContext.TempInventories.Remove(item);
