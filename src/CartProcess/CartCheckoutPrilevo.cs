@@ -944,7 +944,6 @@ namespace Lanlanix.BrivoTia.CartProcess
 
                 // The product list is logged so the failing request can be reproduced.
                 System.Exception exResp = new System.Exception("Error al Obtener descuento:  " + Lanlanix.Shared.Request.ResponseObject.Serialize<List<InfoArticulo>>(products), null);
-                errorHandler = new ErrorHandler();
                 errorHandler.ErrorLog(exResp, short.Parse(ConfigurationManager.AppSettings["IDSourceApp"]));
 
                 // throw Ex resets the stack trace, so the log above holds the original trace.
